@@ -33,7 +33,7 @@ namespace HammerSearch
                 return;
             }
 
-            // The Harmony id is the plugin GUID, so UnpatchSelf removes only this mod's patches.
+            // The Harmony id is the plugin GUID, so UnpatchAll(PluginGuid) removes only this mod's patches.
             _harmony = new Harmony(PluginGuid);
             _harmony.PatchAll(typeof(HammerSearchPlugin).Assembly);
             Log.LogInfo($"{PluginName} {PluginVersion} loaded.");
@@ -44,7 +44,7 @@ namespace HammerSearch
         /// </summary>
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
         }
     }
 }
