@@ -124,7 +124,6 @@ namespace BepInEx.Configuration
                 {
                     lines.Add(string.Empty);
                     lines.Add("## " + e.Description);
-                    lines.Add($"# Default value: {ConfigEntryBase.ToText(e.DefaultValue)}");
                     lines.Add($"{e.Key} = {ConfigEntryBase.ToText(e.BoxedValue)}");
                 }
                 lines.Add(string.Empty);
@@ -138,7 +137,6 @@ namespace BepInEx.Configuration
         public string Section { get; protected set; }
         public string Key { get; protected set; }
         public string Description { get; protected set; }
-        public object DefaultValue { get; protected set; }
         public abstract object BoxedValue { get; }
 
         internal static string ToText(object value) => value switch
@@ -166,7 +164,6 @@ namespace BepInEx.Configuration
             Section = section;
             Key = key;
             Description = description;
-            DefaultValue = defaultValue;
             _value = defaultValue;
         }
 

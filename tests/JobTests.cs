@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -16,7 +17,7 @@ namespace HammerSearch.Tests
         {
             Start();
 
-            Assert.Equal(11, System.Text.RegularExpressions.Regex.Matches(ConfigText, "^\\w+ = ", System.Text.RegularExpressions.RegexOptions.Multiline).Count);
+            Assert.Equal(11, Regex.Matches(ConfigText, "^\\w+ = ", RegexOptions.Multiline).Count);
             Assert.Contains("FocusKey = F + LeftControl", ConfigText);
             Assert.Equal(6, PatchedMethods());
 
