@@ -135,10 +135,11 @@ public static class Host
     public static string Describe()
     {
         Button clear = Hud.GetComponentInChildren<Button>(true);
+        GuiInputField field = Field;
         var lines = new List<string>
         {
-            $"menu: {(Hud.IsPieceSelectionVisible() ? "open" : "closed")} | field: \"{Field?.text}\" | " +
-            $"caret: {(Field != null && Field.isFocused ? "yes" : "no")} | " +
+            $"menu: {(Hud.IsPieceSelectionVisible() ? "open" : "closed")} | field: \"{field?.text}\" | " +
+            $"caret: {(field != null && field.isFocused ? "yes" : "no")} | " +
             $"clear button: {(clear != null && clear.gameObject.activeInHierarchy ? "shown" : "hidden")} | " +
             $"movement: {(Movement ? "on" : "off")}"
         };
