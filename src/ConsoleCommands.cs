@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BepInEx.Logging;
 
 namespace HammerSearch
 {
@@ -23,15 +22,14 @@ namespace HammerSearch
 
             try
             {
-                var persist = new Terminal.ConsoleCommand(
+                // The constructor registers the command with the terminal itself, so the instance
+                // is not kept.
+                new Terminal.ConsoleCommand(
                     PersistCommand,
                     "Hammer Search: keep the piece filter after the build menu closes. " +
                         "No argument toggles it; 'on' or 'off' sets it explicitly.",
                     OnPersist,
                     optionsFetcher: () => new List<string> { "on", "off" });
-                // The constructor registers the command with the terminal itself, so the instance
-                // is not kept.
-                _ = persist;
 
                 HammerSearchPlugin.Log.LogInfo($"Registered console command: {PersistCommand}");
             }

@@ -151,7 +151,7 @@ namespace HammerSearch
             if (string.IsNullOrEmpty(text)) return null;
             // A translation that still contains '$' is treated as missing, so the marker never
             // becomes a search term.
-            if (text.IndexOf(TokenMarker) >= 0) return null; // unresolved, do not index the marker
+            if (text.IndexOf(TokenMarker) >= 0) return null;
 
             return text;
         }
@@ -190,10 +190,9 @@ namespace HammerSearch
             // Uses the shared builder, so Normalize is not reentrant.
             Scratch.Length = 0;
             bool inTag = false;
-            string source = text;
-            for (int i = 0; i < source.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                char c = source[i];
+                char c = text[i];
                 // Anything between '<' and '>' is dropped, e.g. "<b>Wood</b> Wall" gives "wood
                 // wall"; a lone '<' drops the rest of the string.
                 if (c == '<') { inTag = true; continue; }
