@@ -119,14 +119,14 @@ namespace HammerSearch
             int total = 0;
             for (int i = 0; i < _terms.Length; i++)
             {
-                int term = ScoreTerm(entry, _terms[i]);
-                if (term == NoMatch)
+                int rank = ScoreTerm(entry, _terms[i]);
+                if (rank == NoMatch)
                 {
                     // AND semantics: every term has to match somewhere.
                     return NoMatch;
                 }
 
-                total += term;
+                total += rank;
             }
 
             return total;
