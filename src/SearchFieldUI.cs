@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 using GUIFramework;
 using TMPro;
 
@@ -135,7 +134,7 @@ namespace HammerSearch
             viewportRect.offsetMin = new Vector2(10f, 4f);
             // The right inset equals the field height to leave room for the clear button, which is
             // FieldHeight minus 8 wide; with the default 32 that is 24 plus a 4 margin.
-            viewportRect.offsetMax = new Vector2(-(SearchConfig.FieldHeight.Value), -4f);
+            viewportRect.offsetMax = new Vector2(-SearchConfig.FieldHeight.Value, -4f);
 
             TextMeshProUGUI text = CreateLabel("Text", viewportRect, font, FieldText);
             TextMeshProUGUI placeholder = CreateLabel("Placeholder", viewportRect, font, PlaceholderText);
